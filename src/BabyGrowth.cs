@@ -333,7 +333,14 @@ namespace QuickBreeding
             {
                 return;
             }
-            Growup growup = __instance.GetComponent<Growup>();
+            Append(__instance.GetComponent<Growup>(), ref __result);
+        }
+
+        /// <summary>
+        /// Shared with the Tameable path.
+        /// </summary>
+        internal static void Append(Growup growup, ref string __result)
+        {
             if (growup == null)
             {
                 return;
@@ -355,6 +362,22 @@ namespace QuickBreeding
             {
                 __result = __result + suffix;
             }
+        }
+    }
+
+    [HarmonyPatch(typeof(Tameable), "GetHoverText")]
+    internal static class TameableHoverTextPatch
+    {
+        /// <summary>
+        /// The path a tameable baby takes, which CharacterHoverTextPatch leaves to this.
+        /// </summary>
+        private static void Postfix(Tameable __instance, ref string __result)
+        {
+            if (!QuickBreedingPlugin.Active)
+            {
+                return;
+            }
+            CharacterHoverTextPatch.Append(__instance.GetComponent<Growup>(), ref __result);
         }
     }
 }
