@@ -229,13 +229,13 @@ public class Character : MonoBehaviour
     public void SetTamed(bool tamed) => m_tamed = tamed;
 
     /// <summary>
-    /// A creature with a Tameable shows its text; others show none.
+    /// A tame creature shows its Tameable's text; others show none.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetHoverText()
     {
         Tameable tameable = GetComponent<Tameable>();
-        return tameable != null ? tameable.GetHoverText() : "";
+        return tameable != null && IsTamed() ? tameable.GetHoverText() : "";
     }
 
     public virtual void Message(MessageHud.MessageType type, string msg) => Console.WriteLine("[" + type + "] " + msg);
@@ -329,7 +329,7 @@ public class Tameable : MonoBehaviour, Interactable
     public string GetHoverText()
     {
         string name = Localization.instance.Localize(m_character.m_name);
-        return !m_character.IsTamed() ? name + " ( Wild )" : name + (IsHungry() ? " ( Tame, Hungry )" : " ( Tame, Happy )");
+        return name + (IsHungry() ? " ( Tame, Hungry )" : " ( Tame, Happy )");
     }
 }
 
