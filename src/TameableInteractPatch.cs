@@ -89,7 +89,8 @@ namespace QuickBreeding
             }
             int required = QuickBreedingPlugin.Settings.RequiredLovePoints.Value;
             int feeds = zdo.GetInt(FeedsKey);
-            Procreation partner = FindPartner(procreation, required);
+            // A partner matters only once this feed makes it ready.
+            Procreation partner = feeds + 1 >= required ? FindPartner(procreation, required) : null;
             if (feeds >= required && partner == null)
             {
                 return "is ready, but no ready partner is near";
