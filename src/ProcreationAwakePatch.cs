@@ -22,7 +22,8 @@ namespace QuickBreeding
 
         /// <summary>
         /// Each animal's own values, taken per prefab the first time one is seen and before
-        /// anything is written, so a setting of 0 restores them and Applys never compound.
+        /// anything is written, so a setting of 0 restores them and repeated Apply calls never
+        /// compound.
         /// </summary>
         private static readonly Dictionary<string, Tunables> Vanilla = new Dictionary<string, Tunables>();
 
