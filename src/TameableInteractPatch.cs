@@ -30,14 +30,14 @@ namespace QuickBreeding
             {
                 return true;
             }
+            Player player = user as Player;
             Growup growup = __instance.GetComponent<Growup>();
-            if (growup != null && BabyGrowth.TryFeed(user as Player, user, growup))
+            if (growup != null && BabyGrowth.TryFeed(player, user, growup))
             {
                 __result = true;
                 return false;
             }
 
-            Player player = user as Player;
             Character animal = __instance.GetComponent<Character>();
             Procreation procreation = __instance.GetComponent<Procreation>();
             string key = Utils.GetPrefabName(__instance.gameObject);
